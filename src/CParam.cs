@@ -37,7 +37,7 @@ namespace JYCommon
                     XmlNode node = xDoc.DocumentElement;
                     if (node.Name.Trim().Equals("Param"))
                     {
-                        CDITime = Convert.ToInt32(node.Attributes["CEleTime"].Value);
+                        CDITime = Convert.ToInt32(node.Attributes["CDITime"].Value);
 
                         CDOTime = Convert.ToInt32(node.Attributes["CDOTime"].Value);
 
