@@ -19,6 +19,7 @@ namespace JYMethord
                 if (!DbProviderInfo.TestDB((DbProviderType)DbProvider, DbConnStr))
                 {
                     DbConnStr = DbProviderInfo.dbDefaultConnStr[(int)DbProviderType.Mdb];
+                    DbProvider = (int)DbProviderType.Mdb;
                 }
             }
             DBHelp.ConnStr = DbConnStr;
