@@ -328,7 +328,6 @@ namespace JYCommon
             DataTable dt = RqUsingTable(type, dtsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[3]);
             DataTable dtpre = RqUsingTable(type, dtprevsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[5]);
             dt.Columns.Add(strColumnName[4], Type.GetType("System.Double"));
-            dt.Columns.Add(strColumnName[5], Type.GetType("System.Double"));
             dt.Columns.Add(strColumnName[6], Type.GetType("System.Double"));
             for (int j = 0; j < dtpre.Columns.Count; j++)
             {
@@ -340,7 +339,7 @@ namespace JYCommon
                 }
             }
             dt.Columns.Remove("ID");
-            dt = MegaTable(dt, dtpre, strColumnName[1], strColumnName[5], "");
+            dt = MegaTable(dt, dtpre, strColumnName[1], strColumnName[5], strColumnName[5]);
             double value7 = 0; double value8 = 0;
             for (int i = 0; i < dt.Rows.Count - 1; i++)
             {
