@@ -1,4 +1,5 @@
 using JYMethord;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using JYModel;
 using System;
@@ -74,7 +75,7 @@ namespace JYCommon
         public static Dictionary<String, CSerial> DicSerial = new Dictionary<string, CSerial>();
         public static Dictionary<String, CTCPClient> DicTCPClient = new Dictionary<string, CTCPClient>();
         public static Dictionary<String, CTCPServer> DicTCPServer = new Dictionary<string, CTCPServer>();
-        public static Queue<OprParam> qOprParam = new Queue<OprParam>();
+        public static ConcurrentQueue<OprParam> qOprParam = new ConcurrentQueue<OprParam>();
 
         public static DataSet dsEquipRTU = null;
 
@@ -285,16 +286,17 @@ namespace JYCommon
                 Initializer();
                 Thread.Sleep(5000);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                Log.Error("初始化失败：" + ex.Message);
             }
+            OprParam code;
             while (true)
             {
                 Thread.Sleep(20);
-                while (qOprParam.Count != 0)
+                while (qOprParam.TryDequeue(out code))
                 {
-                    DealOprCodeQueue(qOprParam.Dequeue());
+                    DealOprCodeQueue(code);
                 }
                 DealTiming();
             }

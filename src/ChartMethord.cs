@@ -262,8 +262,9 @@ namespace JYCommon
                     }
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    CSysDebug.LogError(ex.Message);
                 }
             }
             return dt;
@@ -283,6 +284,10 @@ namespace JYCommon
         {
 
             DataTable dt = RqUsingTable(type, dtsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[3]);
+            if (dt == null)
+            {
+                return null;
+            }
             dt.Columns.Add(strColumnName[4], Type.GetType("System.Double"));
             double value7 = 0; double value8 = 0;
             for (int i = 0; i < dt.Rows.Count - 1; i++)
@@ -327,9 +332,13 @@ namespace JYCommon
 
             DataTable dt = RqUsingTable(type, dtsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[3]);
             DataTable dtpre = RqUsingTable(type, dtprevsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[5]);
+            if (dt == null)
+            {
+                return null;
+            }
             dt.Columns.Add(strColumnName[4], Type.GetType("System.Double"));
             dt.Columns.Add(strColumnName[6], Type.GetType("System.Double"));
-            for (int j = 0; j < dtpre.Columns.Count; j++)
+            for (int j = 0; dtpre != null && j < dtpre.Columns.Count; j++)
             {
                 string columnname = dtpre.Columns[j].ColumnName;
                 if (columnname != strColumnName[1] && columnname != strColumnName[5])
@@ -378,7 +387,7 @@ namespace JYCommon
                     CSysDebug.LogError(ex.Message);
                 }
             }
-            for (int i = 0; i < dt.Rows.Count - 1; i++)
+            for (int i = dt.Rows.Count - 1; i >= 0; i--)
             {
                 if (dt.Rows[i][strColumnName[1]].ToString() == "InValid")
                 {

@@ -487,8 +487,8 @@ namespace JYCommon
             else if (model.LinkMode == 2)
             {
             }
-            // Backdates the last poll by CDOTime+1 seconds. When that is at least CDITime, the
-            // next DODealTiming call lands in a new period and reads the coil back at once.
+            // Backdates the last poll by CDOTime+1 seconds, so the next DODealTiming call lands in
+            // a new period and reads the coil back at once.
             PrevAskTime = DateTime.Now.AddSeconds(-CParam.CDOTime - 1);
         }
 
@@ -557,9 +557,8 @@ namespace JYCommon
         {
             // Returns 0 for stop, 1 for start and 2 for no change.
             DateTime ndt = DateTime.Now;
-            // Both conditions can hold only when EndTime is earlier than BeginTime. Otherwise the
-            // schedule is always evaluated.
-            if (ndt < wt.BeginTime && ndt > wt.EndTime)
+            // Outside the BeginTime..EndTime validity range the schedule does nothing.
+            if (ndt < wt.BeginTime || ndt > wt.EndTime)
             {
                 return 2;
             }
@@ -673,9 +672,9 @@ namespace JYCommon
                 }
             }
             //读取周期
-            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDITime);
+            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDOTime);
             long now = (long)(System.DateTime.Now.TimeOfDay.TotalSeconds);
-            if (now >= (diff * CParam.CDITime) && now < ((diff + 1) * CParam.CDITime))
+            if (now >= (diff * CParam.CDOTime) && now < ((diff + 1) * CParam.CDOTime))
             {
                 return 0;//没有更新
             }

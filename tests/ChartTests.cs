@@ -51,6 +51,17 @@ namespace JYCommon.Tests
             Assert.That(Column(year, "Rate", 3), Is.EqualTo(new double[] { 0, 100, -50 }));
             Assert.That(Column(year, "UsingPre", 3), Is.EqualTo(new double[] { 4, 8, 8 }));
             Assert.That(Column(year, "Compare", 3), Is.EqualTo(new double[] { 25, 25, -37.5 }));
+            Assert.That(year.Rows.Count, Is.EqualTo(3));
+        }
+
+        [Test]
+        public void AnEmptyPeriodGivesNoTableOrNoComparison()
+        {
+            Assert.That(ChartMethord.RqmonthtomonthTable("H", Readings(), Names), Is.Null);
+            Assert.That(ChartMethord.RqyearandmonthTable("H", Readings(), Readings(0, 4), Names), Is.Null);
+            DataTable year = ChartMethord.RqyearandmonthTable("H", Readings(10, 15, 25, 30), Readings(), Names);
+            Assert.That(year.Rows.Count, Is.EqualTo(3));
+            Assert.That(Column(year, "Rate", 3), Is.EqualTo(new double[] { 0, 100, -50 }));
         }
 
         [Test]

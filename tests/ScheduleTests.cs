@@ -67,6 +67,9 @@ namespace JYCommon.Tests
             outside.BeginTime = now.AddDays(1);
             outside.EndTime = now.AddDays(-1);
             Assert.That(equip.DealTiming(outside), Is.EqualTo(2));
+            // A range that has ended does nothing.
+            outside.BeginTime = now.AddDays(-2);
+            Assert.That(equip.DealTiming(outside), Is.EqualTo(2));
         }
     }
 }

@@ -76,6 +76,14 @@ namespace JYCommon.Tests
             CSystemParam.DefaultSet();
             Assert.That(DBHelp.ProviderType, Is.EqualTo(DbProviderType.Mdb));
             Assert.That(DBHelp.ConnStr, Is.EqualTo(DbProviderInfo.dbDefaultConnStr[(int)DbProviderType.Mdb]));
+
+            // A settings file it cannot read falls back the same way.
+            TestEnv.UseTestDb();
+            CSystemParam.DbProvider = (int)DbProviderType.Sql;
+            File.WriteAllText(ConfigFile("JY_SystemParam.xml"), "<SystemParam />");
+            CSystemParam.getInfo();
+            Assert.That(DBHelp.ProviderType, Is.EqualTo(DbProviderType.Mdb));
+            Assert.That(DBHelp.ConnStr, Is.EqualTo(DbProviderInfo.dbDefaultConnStr[(int)DbProviderType.Mdb]));
         }
     }
 }

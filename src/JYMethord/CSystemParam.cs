@@ -47,8 +47,10 @@ namespace JYMethord
 
                 DefaultSet();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CSysDebug.LogError("JY_SystemParam.xml 读取失败：" + ex.Message);
+                DefaultSet();
             }
         }
 
@@ -69,8 +71,9 @@ namespace JYMethord
                 xmlDoc.Save(path);
                 xmlDoc = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                CSysDebug.LogError("JY_SystemParam.xml 保存失败：" + ex.Message);
             }
         }
         private static string despass = "CHANGEME";
