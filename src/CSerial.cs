@@ -32,7 +32,7 @@ namespace JYCommon
         /// </summary>
         private SerialPort comm = new SerialPort();
         /// <summary>
-        /// Set while comm_DataReceived is draining the port; both Open methods poll it through
+        /// Set while comm_DataReceived is draining the port; Open and Close poll it through
         /// rqlisting so the port is not closed in the middle of a read.
         /// </summary>
         private Boolean comListening = false;	    //是否没有执行完invoke相关操作
@@ -46,6 +46,7 @@ namespace JYCommon
         /// and drained and cleared by the request methods.
         /// </summary>
         private byte[] rcvbuf = null;
+        private readonly object rcvLock = new object();
         /// <summary>
         /// Per instance, unlike the settings below, so several ports can share one configuration;
         /// setInfo does not save it.
@@ -147,6 +148,7 @@ namespace JYCommon
                 this.comm.RtsEnable = true;
                 this.comm.ReadTimeout = CSerialTimeout;
                 this.comm.WriteTimeout = CSerialTimeout;
+                this.comm.DataReceived -= new SerialDataReceivedEventHandler(comm_DataReceived);
                 this.comm.DataReceived += new SerialDataReceivedEventHandler(comm_DataReceived);
 
                 comm.PortName = CPortName;
@@ -237,6 +239,7 @@ namespace JYCommon
                 this.comm.RtsEnable = true;
                 this.comm.ReadTimeout = CSerialTimeout;
                 this.comm.WriteTimeout = CSerialTimeout;
+                this.comm.DataReceived -= new SerialDataReceivedEventHandler(comm_DataReceived);
                 this.comm.DataReceived += new SerialDataReceivedEventHandler(comm_DataReceived);
 
                 comm.PortName = CPortName;
@@ -310,6 +313,8 @@ namespace JYCommon
             {
                 if (comm != null)
                 {
+                    comClosing = true;
+                    rqlisting(1000);
                     if (comm.IsOpen)
                     {
                         comm.Close();
@@ -344,7 +349,10 @@ namespace JYCommon
                     int n = comm.BytesToRead;
                     byte[] buf = new byte[n];
                     comm.Read(buf, 0, n);
-                    rcvbuf = JYModbus.CMethord.byteadd(rcvbuf, buf);
+                    lock (rcvLock)
+                    {
+                        rcvbuf = JYModbus.CMethord.byteadd(rcvbuf, buf);
+                    }
                 }//end of while
             }
             finally
@@ -364,9 +372,10 @@ namespace JYCommon
         {
             // With CSerialInterval 5 and the last send or received chunk 2 ms ago, the thread
             // sleeps about 3 ms before writing.
-            if (prevSendTime.AddMilliseconds(CSerialInterval) > System.DateTime.Now)
+            TimeSpan wait = prevSendTime.AddMilliseconds(CSerialInterval) - System.DateTime.Now;
+            if (wait > TimeSpan.Zero)
             {
-                System.Threading.Thread.Sleep(prevSendTime.AddMilliseconds(CSerialInterval) - System.DateTime.Now);
+                System.Threading.Thread.Sleep(wait);
             }
             prevSendTime = DateTime.Now;
             // A null port means Close was called, so nothing is sent.
@@ -404,9 +413,10 @@ namespace JYCommon
         {
             // Same spacing, reopen and error handling as the byte version; the string is written
             // with the SerialPort's Encoding and no NewLine is appended.
-            if (prevSendTime.AddMilliseconds(CSerialInterval) > System.DateTime.Now)
+            TimeSpan wait = prevSendTime.AddMilliseconds(CSerialInterval) - System.DateTime.Now;
+            if (wait > TimeSpan.Zero)
             {
-                System.Threading.Thread.Sleep(prevSendTime.AddMilliseconds(CSerialInterval) - System.DateTime.Now);
+                System.Threading.Thread.Sleep(wait);
             }
             prevSendTime = DateTime.Now;
             if (comm == null)
@@ -547,12 +557,15 @@ namespace JYCommon
                 System.Threading.Thread.Sleep(CSerialTimeout);
                 // Counts polls since the last new data.
                 retrytimes++;
-                if (rcvbuf != null)
+                lock (rcvLock)
                 {
-                    // New bytes reset the idle count and are appended to the reply being built.
-                    retrytimes = 0;
-                    DataBuffer = JYModbus.CMethord.byteadd(DataBuffer, rcvbuf);
-                    rcvbuf = null;
+                    if (rcvbuf != null)
+                    {
+                        // New bytes reset the idle count and are appended to the reply being built.
+                        retrytimes = 0;
+                        DataBuffer = JYModbus.CMethord.byteadd(DataBuffer, rcvbuf);
+                        rcvbuf = null;
+                    }
                 }
                 // Inside the loop, returns once data has arrived and four polls in a row found
                 // nothing new, which is taken as the end of the frame.

@@ -3,8 +3,9 @@
  * loads the static interval and timeout from Config\JY_TCPClient.xml and starts a background
  * thread that, every 50 ms, reconnects if needed and moves any pending bytes into rcvbuf. The
  * request methods build a frame with CModbus or CHuygens55 and send it through port_Send, which
- * spaces sends by CTCPInterval and reconnects first. They then read the reply straight from the
- * stream with ReadRcvData and check it, and some of them resend a fixed number of times.
+ * spaces sends by CTCPInterval and reconnects first. They then read the reply with ReadRcvData,
+ * from the stream or from rcvbuf when the listener took it first, and check it, and some of
+ * them resend a fixed number of times.
  */
 using JYModbus;
 using JYMethord;
@@ -40,10 +41,11 @@ namespace JYCommon
         private NetworkStream nsRcv;
 
         /// <summary>
-        /// Filled by the listener thread; the request path does not read it, and ReadHuygens55
-        /// clears it before each send.
+        /// Filled by the listener thread; port_Send clears it and ReadRcvData takes a reply the
+        /// listener read first. rcvLock keeps the two readers of nsRcv apart.
         /// </summary>
         private byte[] rcvbuf = null;
+        private readonly object rcvLock = new object();
 
         /// <summary>
         /// In milliseconds; it becomes the stream ReadTimeout in the request methods, so each
@@ -143,24 +145,27 @@ namespace JYCommon
                 {
                     return;
                 }
-                if (tcpclient.Available <= 0)
+                lock (rcvLock)
                 {
-                    return;
-                }
-                Byte[] bytes = new Byte[2048];
-                // Reads up to 2048 bytes; the first chunk starts rcvbuf and later chunks are
-                // appended with their counts. Any exception is swallowed so the loop keeps
-                // running.
-                int count = nsRcv.Read(bytes, 0, 2048);
-                if (count > 0)
-                {
-                    if (rcvbuf == null)
+                    if (tcpclient.Available <= 0)
                     {
-                        rcvbuf = JYMethord.CMethord.byteadd(bytes, count);
+                        return;
                     }
-                    else
+                    Byte[] bytes = new Byte[2048];
+                    // Reads up to 2048 bytes; the first chunk starts rcvbuf and later chunks are
+                    // appended with their counts. Any exception is swallowed so the loop keeps
+                    // running.
+                    int count = nsRcv.Read(bytes, 0, 2048);
+                    if (count > 0)
                     {
-                        rcvbuf = JYMethord.CMethord.byteadd(rcvbuf, rcvbuf.Length, bytes, count);
+                        if (rcvbuf == null)
+                        {
+                            rcvbuf = JYMethord.CMethord.byteadd(bytes, count);
+                        }
+                        else
+                        {
+                            rcvbuf = JYMethord.CMethord.byteadd(rcvbuf, rcvbuf.Length, bytes, count);
+                        }
                     }
                 }
             }
@@ -266,13 +271,18 @@ namespace JYCommon
         {
             // With the default 500 ms interval and a send 200 ms ago, the caller sleeps about 300
             // ms; this delay applies to every attempt of every retry loop.
-            if (prevSendTime.AddMilliseconds(CTCPInterval) > System.DateTime.Now)
+            TimeSpan wait = prevSendTime.AddMilliseconds(CTCPInterval) - System.DateTime.Now;
+            if (wait > TimeSpan.Zero)
             {
-                System.Threading.Thread.Sleep(prevSendTime.AddMilliseconds(CTCPInterval) - System.DateTime.Now);
+                System.Threading.Thread.Sleep(wait);
             }
             // Stamped before the connection checks, so even a send that fails counts for the
             // spacing.
             prevSendTime = DateTime.Now;
+            lock (rcvLock)
+            {
+                rcvbuf = null;
+            }
 
             if (tcpclient == null)
             {
@@ -396,23 +406,33 @@ namespace JYCommon
             }
             // ovtime becomes the stream's read timeout in milliseconds; on a timeout Read throws,
             // the message goes to CSysDebug.Debug, and null is returned.
-            nsRcv.ReadTimeout = ovtime;
-            byte[] readBuffer = new byte[256];  //256字节足够了；
-            try
+            lock (rcvLock)
             {
-                // Only one Read is made, so the result holds what the stream returned in that
-                // call, at most 256 bytes.
-                int count = nsRcv.Read(readBuffer, 0, 256);  //接收返回的报文
-                // Zero bytes means the peer closed the connection.
-                if (count <= 0)
+                // A reply the listener thread already read since the send is taken from rcvbuf.
+                if (rcvbuf != null)
                 {
-                    return null;
+                    byte[] got = rcvbuf;
+                    rcvbuf = null;
+                    return got;
                 }
-                return JYMethord.CMethord.byteadd(readBuffer, count);
-            }
-            catch (Exception ex)
-            {
-                CSysDebug.Debug(ex.Message);
+                nsRcv.ReadTimeout = ovtime;
+                byte[] readBuffer = new byte[256];  //256字节足够了；
+                try
+                {
+                    // Only one Read is made, so the result holds what the stream returned in that
+                    // call, at most 256 bytes.
+                    int count = nsRcv.Read(readBuffer, 0, 256);  //接收返回的报文
+                    // Zero bytes means the peer closed the connection.
+                    if (count <= 0)
+                    {
+                        return null;
+                    }
+                    return JYMethord.CMethord.byteadd(readBuffer, count);
+                }
+                catch (Exception ex)
+                {
+                    CSysDebug.Debug(ex.Message);
+                }
             }
             return null;
         }
@@ -640,7 +660,7 @@ namespace JYCommon
 #region 惠更斯添加
         /// <summary>
         /// Up to three sends of the level-sensor request; rcvbuf is cleared each time, the reply is
-        /// read from the stream, and -1 is returned when all results are negative.
+        /// read by ReadRcvData, and -1 is returned when all results are negative.
         /// </summary>
         public int ReadHuygens55(byte addr)
         {
