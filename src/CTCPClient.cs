@@ -500,7 +500,7 @@ namespace JYCommon
                 port_Send(ask);
                 // Waits CTCPTimeout ms, 3000 by default, with no extra margin, unlike the other
                 // reads.
-                rst = JYModbus.CModbus.ReadCoilACK(addr, ReadRcvData((int)CTCPTimeout));
+                rst = JYModbus.CModbus.ReadCoilACK(addr, ReadRcvData(CTCPTimeout));
             }
             return rst;
         }
@@ -528,7 +528,7 @@ namespace JYCommon
                     return rst;
                 }
                 port_Send(ask);
-                rst = JYModbus.CModbus.ReadDIACK(addr, ReadRcvData((int)CTCPTimeout + 50));
+                rst = JYModbus.CModbus.ReadDIACK(addr, ReadRcvData(CTCPTimeout + 50));
             }
             return rst;
         }
@@ -557,7 +557,7 @@ namespace JYCommon
                     return null;
                 }
                 port_Send(ask);
-                rst = JYModbus.CModbus.ReadHoldingACK(addr, regstart, regnum, ReadRcvData((int)CTCPTimeout + 50+regnum*2));
+                rst = JYModbus.CModbus.ReadHoldingACK(addr, regstart, regnum, ReadRcvData(CTCPTimeout + 50+regnum*2));
             }
             return rst;
         }
@@ -569,7 +569,7 @@ namespace JYCommon
         {
             byte[] ask = JYModbus.CModbus.ReadInputReg(addr, regstart, regnum);
             port_Send(ask);
-            return JYModbus.CModbus.ReadInputRegACK(addr, regstart, regnum, ReadRcvData((int)CTCPTimeout + 50));
+            return JYModbus.CModbus.ReadInputRegACK(addr, regstart, regnum, ReadRcvData(CTCPTimeout + 50));
         }
         #endregion 工况输入
 #region 工况输出
@@ -595,7 +595,7 @@ namespace JYCommon
                     return rst;
                 }
                 port_Send(act);
-                rst = JYModbus.CModbus.WriteCoilACK(addr, regstart, onoff, ReadRcvData((int)CTCPTimeout + 50));
+                rst = JYModbus.CModbus.WriteCoilACK(addr, regstart, onoff, ReadRcvData(CTCPTimeout + 50));
             }
             return rst;
         }
@@ -622,7 +622,7 @@ namespace JYCommon
                     return 2;
                 }
                 port_Send(act);
-                rst = JYModbus.CModbus.WriteHoldingACK(addr, regstart, regnum, ReadRcvData((int)CTCPTimeout + regnum * 2));
+                rst = JYModbus.CModbus.WriteHoldingACK(addr, regstart, regnum, ReadRcvData(CTCPTimeout + regnum * 2));
             }
             return rst;
         }
@@ -649,7 +649,7 @@ namespace JYCommon
                     return 2;
                 }
                 port_Send(act);
-                rst = JYModbus.CModbus.WriteHoldingACK(addr, regstart, regnum, ReadRcvData(timdly + (int)CTCPTimeout + regnum * 2));
+                rst = JYModbus.CModbus.WriteHoldingACK(addr, regstart, regnum, ReadRcvData(timdly + CTCPTimeout + regnum * 2));
             }
             return rst;
         }
@@ -676,7 +676,7 @@ namespace JYCommon
                     return -1;
                 }
                 port_Send(ask);
-                rst = CHuygens55.ReadValueACK(addr, ReadRcvData((int)CTCPTimeout + 50));
+                rst = CHuygens55.ReadValueACK(addr, ReadRcvData(CTCPTimeout + 50));
             }
             return rst;
         }
