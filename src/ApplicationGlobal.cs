@@ -173,8 +173,7 @@ namespace JYCommon
         public static void InitEvent()
         {
             AddOprParam("Init");
-            ThreadStart Equipth = new ThreadStart(EquipTiming);
-            var EquipThread = new Thread(Equipth)
+            var EquipThread = new Thread(EquipTiming)
             {
                 IsBackground = true
             };

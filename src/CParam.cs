@@ -65,8 +65,7 @@ namespace JYCommon
                 String path = System.AppDomain.CurrentDomain.BaseDirectory + @"Config\JY_Param.xml";
 
                 var xmlDoc = new XmlDocument();
-                XmlDeclaration xmldecl;
-                xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "GBK", null);
+                XmlDeclaration xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "GBK", null);
                 xmlDoc.AppendChild(xmldecl);
                 XmlElement root = xmlDoc.CreateElement("", "Param", "");
 

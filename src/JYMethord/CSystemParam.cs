@@ -61,8 +61,7 @@ namespace JYMethord
                 String path = AppDomain.CurrentDomain.BaseDirectory + @"Config\JY_SystemParam.xml";
 
                 var xmlDoc = new XmlDocument();
-                XmlDeclaration xmldecl;
-                xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "GBK", null);
+                XmlDeclaration xmldecl = xmlDoc.CreateXmlDeclaration("1.0", "GBK", null);
                 xmlDoc.AppendChild(xmldecl);
                 XmlElement root = xmlDoc.CreateElement("", "SystemParam", "");
                 root.SetAttribute("DbProvider", JYMethord.DES.DESEncrypt(DbProvider.ToString(), despass));
