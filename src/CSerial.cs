@@ -366,9 +366,9 @@ namespace JYCommon
         /// <summary>
         /// 串口数据发送函数；
         /// </summary>
-        /// <param name="date"></param>
+        /// <param name="data"></param>
         /// <returns></returns>
-        public Boolean port_Send(byte[] date)
+        public Boolean port_Send(byte[] data)
         {
             // With CSerialInterval 5 and the last send or received chunk 2 ms ago, the thread
             // sleeps about 3 ms before writing.
@@ -391,7 +391,7 @@ namespace JYCommon
             }
             try
             {
-                comm.Write(date, 0, date.Length);
+                comm.Write(data, 0, data.Length);
             }
             catch (Exception ex)
             {
@@ -407,9 +407,9 @@ namespace JYCommon
         /// <summary>
         /// 串口数据发送函数；
         /// </summary>
-        /// <param name="date"></param>
+        /// <param name="data"></param>
         /// <returns></returns>
-        public Boolean port_Send(String date)
+        public Boolean port_Send(String data)
         {
             // Same spacing, reopen and error handling as the byte version; the string is written
             // with the SerialPort's Encoding and no NewLine is appended.
@@ -429,7 +429,7 @@ namespace JYCommon
             }
             try
             {
-                comm.Write(date);
+                comm.Write(data);
             }
             catch (Exception ex)
             {

@@ -289,24 +289,24 @@ namespace JYCommon
                 return null;
             }
             dt.Columns.Add(strColumnName[4], Type.GetType("System.Double"));
-            double value7 = 0; double value8 = 0;
+            double prevusing = 0; double nowusing = 0;
             for (int i = 0; i < dt.Rows.Count - 1; i++)
             {
-                value8 = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
+                nowusing = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
                 if (i == 0)
                 {
-                    value7 = value8;
+                    prevusing = nowusing;
                 }
                 else
                 {
-                    value7 = Convert.ToDouble(dt.Rows[i - 1][strColumnName[3]]);
+                    prevusing = Convert.ToDouble(dt.Rows[i - 1][strColumnName[3]]);
                 }
-                if (value7 == 0)
+                if (prevusing == 0)
                 {
-                    value7 = 1;
+                    prevusing = 1;
                 }
-                dt.Rows[i][strColumnName[4]] = ((value8 - value7) * 100 / value7).ToString();
-                dt.Rows[i][strColumnName[4]] = ((value8 * 100) / value7).ToString();
+                dt.Rows[i][strColumnName[4]] = ((nowusing - prevusing) * 100 / prevusing).ToString();
+                dt.Rows[i][strColumnName[4]] = ((nowusing * 100) / prevusing).ToString();
             }
             if (dt.Rows.Count > 0)
             {
@@ -349,25 +349,25 @@ namespace JYCommon
             }
             dt.Columns.Remove("ID");
             dt = MegaTable(dt, dtpre, strColumnName[1], strColumnName[5], strColumnName[5]);
-            double value7 = 0; double value8 = 0;
+            double prevusing = 0; double nowusing = 0;
             for (int i = 0; i < dt.Rows.Count - 1; i++)
             {
                 try
                 {
-                    value8 = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
+                    nowusing = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
                     if (i == 0)
                     {
-                        value7 = value8;
+                        prevusing = nowusing;
                     }
                     else
                     {
-                        value7 = Convert.ToDouble(dt.Rows[i - 1][strColumnName[3]]);
+                        prevusing = Convert.ToDouble(dt.Rows[i - 1][strColumnName[3]]);
                     }
-                    if (value7 == 0)
+                    if (prevusing == 0)
                     {
-                        value7 = 1;
+                        prevusing = 1;
                     }
-                    dt.Rows[i][strColumnName[4]] = ((value8 - value7) * 100 / value7).ToString();
+                    dt.Rows[i][strColumnName[4]] = ((nowusing - prevusing) * 100 / prevusing).ToString();
                 }
                 catch (Exception ex)
                 {
@@ -378,9 +378,9 @@ namespace JYCommon
             {
                 try
                 {
-                    value8 = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
-                    value7 = Convert.ToDouble(dt.Rows[i][strColumnName[5]]);
-                    dt.Rows[i][strColumnName[6]] = ((value8 - value7) * 100 / value7).ToString();
+                    nowusing = Convert.ToDouble(dt.Rows[i][strColumnName[3]]);
+                    prevusing = Convert.ToDouble(dt.Rows[i][strColumnName[5]]);
+                    dt.Rows[i][strColumnName[6]] = ((nowusing - prevusing) * 100 / prevusing).ToString();
                 }
                 catch (Exception ex)
                 {
