@@ -175,7 +175,7 @@ namespace JYCommon
 
             // Level code handed to InsertDataExec. It stays 10 when the sample falls in the same
             // minute as slot 5.
-            int j = 10;
+            int level = 10;
             // s_equipdata: key=0 年历史数据  key=1 月历史数据  key=2 天历史数据  key=3 小时历史数据 
             // key=4 十分钟历史数据   key=5 一分钟历史数据   key=6 当前值
             if (dtemp.CreateDate.Year != datahistory[0].CreateDate.Year)
@@ -191,9 +191,10 @@ namespace JYCommon
 
                 // The branches test from the coarsest level to the finest, and the first
                 // difference wins. Example: slots dated 10:23 and a sample at 10:27 reach the
-                // minute branch, so j=5. A sample at 10:31 differs in ten-minute bucket (3 vs 2),
-                // so j=4. A sample at 11:05 differs in hour, so slot 3 is copied and j=3.
-                j = 0;
+                // minute branch, so level=5. A sample at 10:31 differs in ten-minute bucket
+                // (3 vs 2), so level=4. A sample at 11:05 differs in hour, so slot 3 is copied
+                // and level=3.
+                level = 0;
             }
             else if (dtemp.CreateDate.Month != datahistory[1].CreateDate.Month)
             {
@@ -203,7 +204,7 @@ namespace JYCommon
                 datahistory[2].Copy(dtemp);
                 //拷贝小时历史数据
                 datahistory[3].Copy(dtemp);
-                j = 1;
+                level = 1;
             }
             else if (dtemp.CreateDate.Day != datahistory[2].CreateDate.Day)
             {
@@ -211,28 +212,28 @@ namespace JYCommon
                 datahistory[2].Copy(dtemp);
                 //拷贝小时历史数据
                 datahistory[3].Copy(dtemp);
-                j = 2;
+                level = 2;
             }
             else if (dtemp.CreateDate.Hour != datahistory[3].CreateDate.Hour)
             {
                 //拷贝小时历史数据
                 datahistory[3].Copy(dtemp);
-                j = 3;
+                level = 3;
             }
             else if (dtemp.CreateDate.Minute / 10 != datahistory[4].CreateDate.Minute / 10)
             {
                 //拷贝10分钟历史数据
                 datahistory[4].Copy(dtemp);
-                j = 4;
+                level = 4;
             }
             else if (dtemp.CreateDate.Minute != datahistory[5].CreateDate.Minute)
             {
                 //拷贝1分钟历史数据
                 datahistory[5].Copy(dtemp);
-                j = 5;
+                level = 5;
             }
-            // Runs on every call, including when j is still 10.
-            new sys_EquipDataManager().InsertDataExec(j, dtemp);
+            // Runs on every call, including when level is still 10.
+            new sys_EquipDataManager().InsertDataExec(level, dtemp);
         }
 
         /// <summary>
@@ -672,9 +673,9 @@ namespace JYCommon
                 }
             }
             //读取周期
-            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDOTime);
+            long prevperiod = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDOTime);
             long now = (long)(System.DateTime.Now.TimeOfDay.TotalSeconds);
-            if (now >= (diff * CParam.CDOTime) && now < ((diff + 1) * CParam.CDOTime))
+            if (now >= (prevperiod * CParam.CDOTime) && now < ((prevperiod + 1) * CParam.CDOTime))
             {
                 return 0;//没有更新
             }
@@ -691,9 +692,9 @@ namespace JYCommon
         public int DIDealTiming()
         {
             // Same period gate as in DODealTiming, using CDITime.
-            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDITime);
+            long prevperiod = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CDITime);
             long now = (long)(System.DateTime.Now.TimeOfDay.TotalSeconds);
-            if (now >= (diff * CParam.CDITime) && now < ((diff + 1) * CParam.CDITime))
+            if (now >= (prevperiod * CParam.CDITime) && now < ((prevperiod + 1) * CParam.CDITime))
             {
                 return 0;//没有更新
             }
@@ -794,9 +795,9 @@ namespace JYCommon
         public int Huygens55Timing()
         {
             // Period gate as in DIDealTiming, but with the analog period CAITime.
-            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CAITime);
+            long prevperiod = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CAITime);
             long now = (long)(System.DateTime.Now.TimeOfDay.TotalSeconds);
-            if (now >= (diff * CParam.CAITime) && now < ((diff + 1) * CParam.CAITime))
+            if (now >= (prevperiod * CParam.CAITime) && now < ((prevperiod + 1) * CParam.CAITime))
             {
                 return 0;//没有更新
             }
@@ -885,9 +886,9 @@ namespace JYCommon
         public int HuygensModbusTiming()
         {
             // Same CAITime period gate as Huygens55Timing.
-            long diff = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CAITime);
+            long prevperiod = (long)((PrevAskTime.TimeOfDay.TotalSeconds) / CParam.CAITime);
             long now = (long)(System.DateTime.Now.TimeOfDay.TotalSeconds);
-            if (now >= (diff * CParam.CAITime) && now < ((diff + 1) * CParam.CAITime))
+            if (now >= (prevperiod * CParam.CAITime) && now < ((prevperiod + 1) * CParam.CAITime))
             {
                 return 0;//没有更新
             }
