@@ -503,18 +503,18 @@ namespace JYCommon
             // commands and are cast to ushort.
             switch (oprtype)
             {
-                case "OPEN":
+                case CDefString.opr_open:
                     WriteDOState(true);
                     break;
-                case "CLOSE":
+                case CDefString.opr_close:
                     WriteDOState(false);
                     break;
-                case "DIR":
+                case CDefString.opr_dir:
                     // Toggles from the last state that was read, not from the device's live state.
                     WriteDOState(!Isonoff);
                     break;
 
-                case "CLOSEONE":
+                case CDefString.opr_closeone:
                     {
                         ushort[] temp = new ushort[2];
                         // CLOSEONE writes two registers starting at offset 3 of this channel's
@@ -525,7 +525,7 @@ namespace JYCommon
 
                     }
                     break;
-                case "OPENONE":
+                case CDefString.opr_openone:
                     {
                         ushort[] temp = new ushort[2];
                         // OPENONE uses the same two registers as CLOSEONE but writes 2 as its
@@ -535,7 +535,7 @@ namespace JYCommon
                         WriteHoldingReg(3, 2, CMethord.ushorttobyte(temp));
                     }
                     break;
-                case "OPRMORE":
+                case CDefString.opr_openmore:
                     {
                         // OPRMORE writes three registers from offset 0 of the channel block: cnt,
                         // time1, time2.
