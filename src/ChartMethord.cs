@@ -331,11 +331,11 @@ namespace JYCommon
         {
 
             DataTable dt = RqUsingTable(type, dtsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[3]);
-            DataTable dtpre = RqUsingTable(type, dtprevsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[5]);
             if (dt == null)
             {
                 return null;
             }
+            DataTable dtpre = RqUsingTable(type, dtprevsrc, strColumnName[0], strColumnName[1], strColumnName[2], strColumnName[5]);
             dt.Columns.Add(strColumnName[4], Type.GetType("System.Double"));
             dt.Columns.Add(strColumnName[6], Type.GetType("System.Double"));
             for (int j = 0; dtpre != null && j < dtpre.Columns.Count; j++)
